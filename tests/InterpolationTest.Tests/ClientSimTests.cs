@@ -48,6 +48,12 @@ namespace InterpolationTest
             clientSim.renderTime = targetAfter(3);
             clientSim.addSnapshot(0.9, new Vector2D(0, 0), new Vector2D(0, 0));
             Assert.Equal(targetAfter(3), clientSim.targetTime, 9);
+
+            for (int i = 0; i < Settings.latencySampleAmmount; i++)
+            {
+                clientSim.addSnapshot(0.9, new Vector2D(0, 0), new Vector2D(0, 0));
+            }
+            Assert.Equal(1 - 0.1 - Settings.timeOffset, clientSim.targetTime, 9);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace InterpolationTest
 
             //Calculams medias (y sus desviaciones)
             double maxMeasuredLatency = 0;
-            double minMeasuredLatency = 0;
+            double minMeasuredLatency = double.MaxValue;
             double totalMeasuredLatency = 0;
             for (int i = 0; i < Settings.latencySampleAmmount; i++)
             {
