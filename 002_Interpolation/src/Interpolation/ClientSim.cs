@@ -17,7 +17,7 @@ namespace InterpolationTest
 
 
         public int measuredLatencyIndex;
-        public double[] measuredLatency = new double[(int)Settings.latencySampleAmmount];
+        public double[] measuredLatency = new double[Settings.latencySampleAmmount];
         public double targetTime;
         public DateTime targetSetTime;
 

@@ -229,10 +229,10 @@ namespace InterpolationTest
 
         private void InterpolationForm_MouseMove(object sender, MouseEventArgs e)
         {
-            if (mouseMove == true)
+            if (mouseMove)
             {
-                cameraOffset.X -= ((double)e.X - clickPos.X) / cameraScale;
-                cameraOffset.Y += ((double)e.Y - clickPos.Y) / cameraScale;
+                cameraOffset.X -= (e.X - clickPos.X) / cameraScale;
+                cameraOffset.Y += (e.Y - clickPos.Y) / cameraScale;
 
                 clickPos = new Vector2D(e.X, e.Y);
             }

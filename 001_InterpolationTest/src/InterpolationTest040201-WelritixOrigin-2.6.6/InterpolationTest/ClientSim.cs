@@ -100,7 +100,7 @@ namespace InterpolationTest
         public double lerpDT(double a, double b, double f, double dt)
         {
             double ff = 1 - Math.Pow(f, dt);
-            return a * (1 - ff) + b * (ff);
+            return a * (1 - ff) + b * ff;
         }
 
         public double moveTowardsDT(double current, double target, double maxDelta, double dt)

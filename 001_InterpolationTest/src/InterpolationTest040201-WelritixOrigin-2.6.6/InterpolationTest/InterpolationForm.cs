@@ -41,7 +41,7 @@ namespace InterpolationTest
         {
             Refresh();
 
-            double delta = (double)sw.Elapsed.TotalMilliseconds / 1000;
+            double delta = sw.Elapsed.TotalMilliseconds / 1000;
             sw.Restart();
 
             serverSim.update(delta);
@@ -190,8 +190,8 @@ namespace InterpolationTest
         {
             if (mouseMove)
             {
-                cameraOffset.X -= ((double)e.X - clickPos.X) / cameraScale;
-                cameraOffset.Y += ((double)e.Y - clickPos.Y) / cameraScale;
+                cameraOffset.X -= (e.X - clickPos.X) / cameraScale;
+                cameraOffset.Y += (e.Y - clickPos.Y) / cameraScale;
                 clickPos = new Vector2D(e.X, e.Y);
             }
         }

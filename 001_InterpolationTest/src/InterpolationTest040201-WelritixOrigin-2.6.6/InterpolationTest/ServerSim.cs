@@ -48,7 +48,7 @@ namespace InterpolationTest
                     snapAcc -= Settings.snapStep;
 
                     Snapshot s = new Snapshot();
-                    s.m_time = (snapTickID) * Settings.snapStep;
+                    s.m_time = snapTickID * Settings.snapStep;
                     s.m_pos = serverPos2;
                     s.m_vel = serverVel2;
                     s.m_latencyTimer = currentLag * (0.95 + 0.1026 * rnd.NextDouble());
