@@ -153,8 +153,8 @@ namespace InterpolationTest
                 if (snapshots.Count > 0)
                 {
                     Snapshot s = snapshots[snapshots.Count - 1];
-                    double snapTime = renderTime - s.m_time;
-                    localPos2 = s.m_pos + s.m_vel * snapTime;
+                    double deltaTime = renderTime - s.m_time;
+                    localPos2 = s.m_pos + s.m_vel * deltaTime;
                 }
             }
             else

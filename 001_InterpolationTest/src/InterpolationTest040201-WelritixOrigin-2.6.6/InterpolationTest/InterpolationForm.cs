@@ -97,8 +97,8 @@ namespace InterpolationTest
             }
 
 
-            Vector2D localPos1 = worldToScreen(new Vector2D(0, 0));
-            g.DrawEllipse(Pens.Blue, new Rectangle((int)localPos1.X - 8, (int)localPos1.Y - 8, 16, 16));
+            Vector2D origin = worldToScreen(new Vector2D(0, 0));
+            g.DrawEllipse(Pens.Blue, new Rectangle((int)origin.X - 8, (int)origin.Y - 8, 16, 16));
 
             for (int i = 0; i < clientSim.snapshots.Count - 1; i++)
             {
@@ -138,8 +138,8 @@ namespace InterpolationTest
 
         private void InterpolationForm_MouseWheel(object sender, MouseEventArgs e)
         {
-            double sign = (double)e.Delta * SystemInformation.MouseWheelScrollLines / 120;
-            cameraScale *= (1 + sign * 0.1);
+            double wheel = (double)e.Delta * SystemInformation.MouseWheelScrollLines / 120;
+            cameraScale *= (1 + wheel * 0.1);
         }
 
         private void InterpolationForm_KeyPress(object sender, KeyPressEventArgs e)
