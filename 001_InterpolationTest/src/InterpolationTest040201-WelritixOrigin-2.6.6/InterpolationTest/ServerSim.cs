@@ -65,11 +65,11 @@ namespace InterpolationTest
 
 
             //Controles varios
-            if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.Prior))
+            if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.PageUp))
             {
                 currentLag = Math.Min(currentLag + elapsed, 1);
             }
-            if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.Next))
+            if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.PageDown))
             {
                 currentLag = Math.Max(currentLag - elapsed, 0);
             }
